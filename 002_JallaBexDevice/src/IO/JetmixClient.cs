@@ -100,15 +100,11 @@ namespace JallaBex.Device.IO
                 // buffer for the next read.
                 while (this.buffer.Contains(END_OF_FRAME) && this.buffer.Contains(START_OF_FRAME))
                 {
-                    // The whole buffer is decoded on each pass, so frame offsets are character
-                    // indices reused as byte indices; this holds only while the text before the
-                    // end marker is single-byte.
-                    var currentMessage = this.encoding.GetString(this.buffer.ToArray());
+                    // The markers are found in the bytes and only the frame between them is decoded.
+                    int firstIndex = this.buffer.IndexOf(START_OF_FRAME) + 1;
+                    int secondIndex = this.buffer.IndexOf(END_OF_FRAME, firstIndex);
 
-                    int firstIndex = currentMessage.IndexOf((char)START_OF_FRAME) + 1;
-                    int secondIndex = currentMessage.IndexOf((char)END_OF_FRAME, firstIndex);
-
-                    currentMessage = currentMessage.Substring(firstIndex, secondIndex - firstIndex);
+                    var currentMessage = this.encoding.GetString(this.buffer.ToArray(), firstIndex, secondIndex - firstIndex);
 
                     // Frames of two characters or fewer are dropped, which also skips empty "{}"
                     // payloads.
@@ -190,7 +186,7 @@ namespace JallaBex.Device.IO
             // ProductSelectionRequest maps to ProductVendingRequest.
             var type = typeof(JetmixClient).GetNestedTypeWithAttributeRecursive<JsonContractAttribute>(a => a.Name == caption, true);
 
-            return (BaseMessage)JsonConvert.DeserializeObject(json, type, this.deserializeSettings);
+            return JsonConvert.DeserializeObject(json, type, this.deserializeSettings) as BaseMessage;
         }
 
         private void Send(BaseCommand command, ResultWaitHandle waitHandle)

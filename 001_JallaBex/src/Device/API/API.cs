@@ -1,7 +1,3 @@
-using MagicLine.Commons;
-using MagicLine.Commons.Channels;
-using MagicLine.Commons.Rest;
-using MagicLine.Device.Manager.Resource;
 using System.ServiceModel;
 
 namespace JallaBex.Device.API {

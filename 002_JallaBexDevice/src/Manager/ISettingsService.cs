@@ -1,0 +1,7 @@
+namespace JallaBex.Device.Manager
+{
+    public interface ISettingsService
+    {
+        Settings Load();
+    }
+}
