@@ -179,6 +179,7 @@ namespace JallaBex.Tests
             Assert.True(result);
             Assert.Equal("PUT /open?x=1 Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes("door:p@ss")), received.Result);
             Assert.Contains(log.GetEvents(), e => e.Level == log4net.Core.Level.Error && e.ExceptionObject.Message.Contains("'204'"));
+            Assert.Contains(log.GetEvents(), e => e.RenderedMessage.StartsWith(">> PUT /open?x=1") && e.RenderedMessage.Contains("Authorization: *****"));
             listener.Stop();
         }
 

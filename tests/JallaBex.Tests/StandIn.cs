@@ -6,6 +6,8 @@ using System.Net;
 using System.Net.Sockets;
 using log4net.Appender;
 using log4net.Config;
+using log4net.Core;
+using log4net.Repository.Hierarchy;
 using Xunit;
 
 namespace JallaBex.Tests
@@ -84,12 +86,14 @@ namespace JallaBex.Tests
         }
 
         /// <summary>
-        /// Collects what the program logs from now on.
+        /// Collects what the program logs from now on, Verbose included.
         /// </summary>
         public static MemoryAppender CaptureLog()
         {
             var appender = new MemoryAppender();
-            BasicConfigurator.Configure(log4net.LogManager.GetRepository(typeof(StandIn).Assembly), appender);
+            var repository = (Hierarchy)log4net.LogManager.GetRepository(typeof(StandIn).Assembly);
+            BasicConfigurator.Configure(repository, appender);
+            repository.Root.Level = Level.All;
             return appender;
         }
     }

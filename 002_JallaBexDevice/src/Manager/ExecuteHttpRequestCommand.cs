@@ -104,7 +104,7 @@ namespace JallaBex.Device.Manager
             builder.AppendLine(">> " + request.Method + " " + uri.PathAndQuery);
             builder.AppendLine("Host: " + uri.Host);
 
-            if (request.Headers.HasKeys())
+            if (request.Headers.Count > 0)
             {
                 request.Headers.AllKeys.ForEach(key =>
                 {
@@ -127,7 +127,7 @@ namespace JallaBex.Device.Manager
 
             builder.AppendLine("<< " + ((int)response.StatusCode) + " " + response.StatusDescription);
 
-            if (response.Headers.HasKeys())
+            if (response.Headers.Count > 0)
             {
                 response.Headers.AllKeys.ForEach(key =>
                 {
