@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -180,6 +181,25 @@ namespace JallaBex.Tests
             Assert.Equal("PUT /open?x=1 Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes("door:p@ss")), received.Result);
             Assert.Contains(log.GetEvents(), e => e.Level == log4net.Core.Level.Error && e.ExceptionObject.Message.Contains("'204'"));
             Assert.Contains(log.GetEvents(), e => e.RenderedMessage.StartsWith(">> PUT /open?x=1") && e.RenderedMessage.Contains("Authorization: *****"));
+
+            // An error status arrives as a WebException; once its response is released, the next
+            // request goes over the same connection.
+            var endPoints = new List<string>();
+            for (int i = 0; i < 2; i++)
+            {
+                var answered = listener.GetContextAsync().ContinueWith(task =>
+                {
+                    var context = task.Result;
+                    context.Response.StatusCode = 404;
+                    context.Response.ContentLength64 = 4;
+                    context.Response.OutputStream.Write(Encoding.UTF8.GetBytes("gone"), 0, 4);
+                    context.Response.Close();
+                    return context.Request.RemoteEndPoint.ToString();
+                });
+                Assert.True(new ExecuteHttpRequestCommand(2, 1, "http://127.0.0.1:" + port + "/open", "GET", 5000, 200).Execute());
+                endPoints.Add(answered.Result);
+            }
+            Assert.Equal(endPoints[0], endPoints[1]);
             listener.Stop();
         }
 

@@ -152,7 +152,8 @@ namespace JallaBex.Device.IO
                     {
                         var response = message as BaseResponse;
                         ResultWaitHandle waitHandle;
-                        requestHandler.Remove(response.RequestId, out waitHandle);
+                        lock (this.requestHandler)
+                            requestHandler.Remove(response.RequestId, out waitHandle);
 
                         if (waitHandle != null)
                             waitHandle.Set(response);
@@ -214,8 +215,10 @@ namespace JallaBex.Device.IO
                 buffer.Add(END_OF_FRAME);
 
                 // Registered before writing so a fast reply finds its handle; an older handle
-                // under the same Id is completed empty.
-                requestHandler.Put(command.Id, waitHandle, oldValue => oldValue.Set());
+                // under the same Id is completed empty. Responses are matched on other tasks, so
+                // every use of requestHandler takes its lock.
+                lock (this.requestHandler)
+                    requestHandler.Put(command.Id, waitHandle, oldValue => oldValue.Set());
                 base.Write(buffer.ToArray());
             }
             catch (Exception e)
@@ -223,7 +226,8 @@ namespace JallaBex.Device.IO
                 try
                 {
                     this.logger.Error("Error sending command", e);
-                    this.requestHandler.Remove(command.Id);
+                    lock (this.requestHandler)
+                        this.requestHandler.Remove(command.Id);
                     this.OnCommunicationError(e);
                 }
                 finally

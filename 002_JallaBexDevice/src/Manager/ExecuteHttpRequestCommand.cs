@@ -53,6 +53,11 @@ namespace JallaBex.Device.Manager
             }
             catch (Exception e)
             {
+                // A WebException holds the error response and its connection until disposed.
+                var webException = e as WebException;
+                if (webException != null && webException.Response != null)
+                    webException.Response.Dispose();
+
                 this.logger.Error("Error executing command!", e);
             }
 
