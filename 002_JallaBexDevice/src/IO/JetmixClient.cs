@@ -74,16 +74,15 @@ namespace JallaBex.Device.IO
         {
             // The wrapper matches the exact runtime type, so a subclass of T does not reach the
             // handler.
-            var message = new MessageHandler(m =>
+            var receiver = new MessageHandler(m =>
             {
                 if (m.GetType() == typeof(T))
                 {
-                    T t = (T) m;
-                    handler(t);
+                    handler((T) m);
                 }
             });
-            this.MessageReceived += message;
-            this.listReceiver.Add(message);
+            this.MessageReceived += receiver;
+            this.listReceiver.Add(receiver);
         }
 
         private readonly List<MessageHandler> listReceiver = new List<MessageHandler>();
@@ -209,17 +208,17 @@ namespace JallaBex.Device.IO
                 if (this.logger.IsVerboseEnabled())
                     this.logger.Verbose(">> " + raw);
 
-                var buffer = new List<byte>();
-                buffer.Add(START_OF_FRAME);
-                buffer.AddRange(Encoding.UTF8.GetBytes(raw));
-                buffer.Add(END_OF_FRAME);
+                var frame = new List<byte>();
+                frame.Add(START_OF_FRAME);
+                frame.AddRange(this.encoding.GetBytes(raw));
+                frame.Add(END_OF_FRAME);
 
                 // Registered before writing so a fast reply finds its handle; an older handle
                 // under the same Id is completed empty. Responses are matched on other tasks, so
                 // every use of requestHandler takes its lock.
                 lock (this.requestHandler)
                     requestHandler.Put(command.Id, waitHandle, oldValue => oldValue.Set());
-                base.Write(buffer.ToArray());
+                base.Write(frame.ToArray());
             }
             catch (Exception e)
             {
