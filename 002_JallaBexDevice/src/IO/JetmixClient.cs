@@ -270,7 +270,7 @@ namespace JallaBex.Device.IO
             public decimal? ProductPrice { get; set; }
 
             [JsonProperty(PropertyName = "Message")]
-            public string Texts { get; set; }
+            public string Text { get; set; }
         }
 
         /// <summary>

@@ -85,7 +85,7 @@ namespace JallaBex.Device.Manager
                 response =>
                 {
                     result.IsAuthorized = response.IsAuthorized;
-                    result.Texts = response.Text ?? "";
+                    result.Text = response.Text ?? "";
 
                     if (result.IsAuthorized)
                     {
@@ -106,12 +106,12 @@ namespace JallaBex.Device.Manager
                         result.IsAuthorized = this.HandleEmergencyMode();
 
                         if (!result.IsAuthorized)
-                            result.Texts = Resources.Strings.ErrormessageDeviceManagerEmergencyModeFallback;
+                            result.Text = Resources.Strings.ErrormessageDeviceManagerEmergencyModeFallback;
                     }
                     else
                     {
                         result.IsAuthorized = false;
-                        result.Texts = string.Join(" ", messages);
+                        result.Text = string.Join(" ", messages);
                     }
                 });
 
